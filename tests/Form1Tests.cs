@@ -1,0 +1,149 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace USB_HID_1.Tests
+{
+    /// <summary>
+    /// Drives Form1 as Program starts it, through its menus, against the reader stand-in in
+    /// ../stubs. The stand-in's tag keeps what is written for the whole run, so each test
+    /// writes blocks of its own.
+    /// </summary>
+    public class Form1Tests : IDisposable
+    {
+        private readonly Form1 form = new Form1();
+
+        public Form1Tests()
+        {
+            form.Show();
+        }
+
+        public void Dispose()
+        {
+            form.Dispose();
+        }
+
+        private ToolStripMenuItem Menu(string name)
+        {
+            MenuStrip menuStrip = (MenuStrip)form.Controls.Find("menuStrip1", true)[0];
+            return menuStrip.Items.Cast<ToolStripMenuItem>()
+                .Select(menu => menu.Name == name ? menu : (ToolStripMenuItem)menu.DropDownItems[name])
+                .First(item => item != null);
+        }
+
+        private string Text(string name)
+        {
+            return form.Controls.Find(name, true)[0].Text;
+        }
+
+        // Clicks a menu item and pumps messages, so the timer reads the reply, until
+        // textBoxReceive shows the text awaited or a few seconds pass.
+        private string Run(string item, string awaited)
+        {
+            Menu(item).PerformClick();
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!Text("textBoxReceive").Contains(awaited) && watch.ElapsedMilliseconds < 3000)
+            {
+                Application.DoEvents();
+            }
+            return Text("textBoxReceive");
+        }
+
+        // Fills the text boxes of the modal dialog that the next click opens and presses OK.
+        private void Answer(string dialog, params string[] texts)
+        {
+            EventHandler idle = null;
+            idle = (sender, e) =>
+            {
+                Form dlg = Application.OpenForms[dialog];
+                if (dlg == null)
+                {
+                    return;
+                }
+                Application.Idle -= idle;
+                TextBox[] boxes = dlg.Controls.OfType<TextBox>().ToArray();
+                for (int i = 0; i < texts.Length; i++)
+                {
+                    boxes[i].Text = texts[i];
+                }
+                ((Button)dlg.Controls["buttonOK"]).PerformClick();
+            };
+            Application.Idle += idle;
+        }
+
+        [Fact]
+        public void StartsWithItsMenus()
+        {
+            Assert.Equal("Exit", Menu("exitToolStripMenuItem").Text);
+            Assert.Equal(new[] { "Inventory", "Read Block", "Write Block", "Read Multi-Block", "Write Multi-Block",
+                "Reader Version", "Audio/LED Settings", "Led Activate", "Audio Activate" },
+                Menu("operationToolStripMenuItem").DropDownItems.Cast<ToolStripItem>().Select(item => item.Text));
+        }
+
+        [Fact]
+        public void InventoryShowsTheTagUid()
+        {
+            string shown = Run("inventoryToolStripMenuItem", "UID");
+            Assert.StartsWith("Inventory\r\nSendData\r\n01 12 00 10 00 01 01 00 4D 3C", shown);
+            Assert.EndsWith("\r\nUID: E0 07 00 00 1A 2B 3C 4D ", shown);
+        }
+
+        [Fact]
+        public void ReaderVersionShowsTheVersion()
+        {
+            Assert.EndsWith("\r\nVersion: 1.03", Run("readerVersionToolStripMenuItem", "Version:"));
+        }
+
+        [Fact]
+        public void WriteBlockIsReadBack()
+        {
+            Answer("DlgWrtBlk", "3", "A1B2C3D4");
+            Assert.StartsWith("Write Block\r\nSendData\r\n01 08 00 10 00 21 ", Run("writeBlockToolStripMenuItem", "01 08"));
+            Answer("DlgRdSngBlk", "03");
+            string shown = Run("readSingleBlockToolStripMenuItem", "Block:");
+            Assert.EndsWith("\r\nData: A1 B2 C3 D4 \r\nBlock: 03 ", shown);
+        }
+
+        [Fact]
+        public void WriteMultiBlockIsReadBack()
+        {
+            Answer("DlgWrtMul", "10", "0102030405060708090A0B0C");
+            Assert.Contains("01 08 00 10 00 24 ", Run("writeMultiBlockToolStripMenuItem", "01 08"));
+            Answer("DlgRdMul", "10", "3");
+            string shown = Run("readMultiBlockToolStripMenuItem", "multi-block:");
+            Assert.EndsWith("\r\nread multi-block:\r\n01 02 03 04 05 \r\n06 07 08 09 0A \r\n0B 0C ", shown);
+        }
+
+        [Fact]
+        public void BlockOutsideTheTagShowsOnlyTheBytes()
+        {
+            Answer("DlgRdSngBlk", "20");
+            string shown = Run("readSingleBlockToolStripMenuItem", "01 08");
+            Assert.Equal("Read Block\r\nSendData\r\n01 08 00 10 01 20 38 C7 ", shown);
+        }
+
+        [Fact]
+        public void EmptyFieldSendsNothing()
+        {
+            Answer("DlgWrtBlk", "05", "");
+            Assert.Equal("", Run("writeBlockToolStripMenuItem", "SendData"));
+        }
+
+        [Fact]
+        public void UnpluggedReaderIsNotConnected()
+        {
+            Environment.SetEnvironmentVariable("HID_READER_UNPLUGGED", "1");
+            try
+            {
+                Assert.Equal("Inventory\r\nError: the system is not connected\r\n", Run("inventoryToolStripMenuItem", "Error"));
+                Assert.Equal("Error: the system is not connected", Text("textBoxStatus"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HID_READER_UNPLUGGED", null);
+            }
+        }
+    }
+}
