@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -73,10 +74,19 @@ namespace USB_HID_1.Tests
             Application.Idle += idle;
         }
 
+        // Hands the form the message Windows sends when a device arrives or goes; lParam 1
+        // stands for the reader, which the stand-in's isMyDeviceNotification then claims.
+        private static void DeviceChange(Form1 target, uint deviceEvent)
+        {
+            Message m = Message.Create(target.Handle, (int)Win32.WM_DEVICECHANGE, (IntPtr)deviceEvent, (IntPtr)1);
+            typeof(Form1).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[] { m });
+        }
+
         [Fact]
         public void StartsWithItsMenus()
         {
-            Assert.Equal("Exit", Menu("exitToolStripMenuItem").Text);
+            Assert.Equal(new[] { "Connect", "Disconnect", "Exit" },
+                Menu("fileToolStripMenuItem").DropDownItems.Cast<ToolStripItem>().Select(item => item.Text));
             Assert.Equal(new[] { "Inventory", "Read Block", "Write Block", "Read Multi-Block", "Write Multi-Block",
                 "Reader Version", "Audio/LED Settings", "Led Activate", "Audio Activate" },
                 Menu("operationToolStripMenuItem").DropDownItems.Cast<ToolStripItem>().Select(item => item.Text));
@@ -144,6 +154,68 @@ namespace USB_HID_1.Tests
             {
                 Environment.SetEnvironmentVariable("HID_READER_UNPLUGGED", null);
             }
+        }
+
+        [Fact]
+        public void ConnectFindsTheReaderOnlyWhilePluggedIn()
+        {
+            Menu("connectToolStripMenuItem").PerformClick();
+            Assert.Equal("ConnectDevice: Device found", Text("textBoxStatus"));
+            Environment.SetEnvironmentVariable("HID_READER_UNPLUGGED", "1");
+            try
+            {
+                Menu("connectToolStripMenuItem").PerformClick();
+                Assert.Equal("ConnectDevice: Device not found", Text("textBoxStatus"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HID_READER_UNPLUGGED", null);
+            }
+        }
+
+        [Fact]
+        public void CommandAfterDisconnectReconnects()
+        {
+            Run("inventoryToolStripMenuItem", "UID");
+            Menu("disconnectToolStripMenuItem").PerformClick();
+            Assert.Equal("Disconnect", Text("textBoxStatus"));
+            Assert.EndsWith("\r\nUID: E0 07 00 00 1A 2B 3C 4D ", Run("inventoryToolStripMenuItem", "UID"));
+            Assert.Equal("ConnectDevice: Device found", Text("textBoxStatus"));
+        }
+
+        [Fact]
+        public void ClosingAFormReleasesTheReader()
+        {
+            Run("inventoryToolStripMenuItem", "UID");
+            using (Form1 other = new Form1())
+            {
+                other.Show();
+                DeviceChange(other, Win32.DBT_DEVICEARRIVAL);
+                other.Close();
+            }
+            // This form still counts the reader as open, so it writes to the closed reader.
+            Assert.EndsWith("SendData\r\n nothing received", Run("inventoryToolStripMenuItem", "nothing"));
+        }
+
+        [Fact]
+        public void ArrivalConnectsUnlessTheReaderIsOpen()
+        {
+            DeviceChange(form, Win32.DBT_DEVICEARRIVAL);
+            Assert.Equal("ConnectDevice: Device found", Text("textBoxStatus"));
+            DeviceChange(form, Win32.DBT_DEVICEARRIVAL);
+            Assert.Equal("Our Device Already Connected.", Text("textBoxStatus"));
+        }
+
+        [Fact]
+        public void RemovalClosesTheOpenReader()
+        {
+            DeviceChange(form, Win32.DBT_DEVICEREMOVECOMPLETE);
+            Assert.Equal("Device may have been removed without closing.", Text("textBoxStatus"));
+            Run("inventoryToolStripMenuItem", "UID");
+            DeviceChange(form, Win32.DBT_DEVICEREMOVECOMPLETE);
+            Assert.Equal("A device has been removed.", Text("textBoxStatus"));
+            Assert.EndsWith("\r\nUID: E0 07 00 00 1A 2B 3C 4D ", Run("inventoryToolStripMenuItem", "UID"));
+            Assert.Equal("ConnectDevice: Device found", Text("textBoxStatus"));
         }
     }
 }
