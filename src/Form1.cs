@@ -303,13 +303,49 @@ namespace USB_HID_1
         }
 
 
+        /*---------------------------------------------------------------------/
+        / function:   audioLEDSettingsToolStripMenuItem_Click
+        / Description: read the reader's LED and buzzer settings
+        / input:      void
+        / output:     void
+        /---------------------------------------------------------------------*/
         private void audioLEDSettingsToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            String command = "80";
+            String flag = "E1";
+            String sendData = command + flag;
+            textBoxReceive.Text = "Audio/LED Settings" + "\r\n";
+            SendData(sendData);
         }
 
+        /*---------------------------------------------------------------------/
+        / function:   ledActivateToolStripMenuItem_Click
+        / Description: light the reader's LED
+        / input:      void
+        / output:     void
+        /---------------------------------------------------------------------*/
+        private void ledActivateToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            String command = "80";
+            String flag = "E2";
+            String sendData = command + flag;
+            textBoxReceive.Text = "Led Activate" + "\r\n";
+            SendData(sendData);
+        }
+
+        /*---------------------------------------------------------------------/
+        / function:   audioActivateToolStripMenuItem_Click
+        / Description: sound the reader's buzzer
+        / input:      void
+        / output:     void
+        /---------------------------------------------------------------------*/
         private void audioActivateToolStripMenuItem_Click(object sender, EventArgs e)
         {
-
+            String command = "80";
+            String flag = "E3";
+            String sendData = command + flag;
+            textBoxReceive.Text = "Audio Activate" + "\r\n";
+            SendData(sendData);
         }
         /*---------------------------------------------------------------------/
         / function:   readerVersionToolStripMenuItem_Click
@@ -930,6 +966,7 @@ namespace USB_HID_1
             this.ledActivateToolStripMenuItem.Name = "ledActivateToolStripMenuItem";
             this.ledActivateToolStripMenuItem.Size = new System.Drawing.Size(176, 22);
             this.ledActivateToolStripMenuItem.Text = "Led Activate";
+            this.ledActivateToolStripMenuItem.Click += new System.EventHandler(this.ledActivateToolStripMenuItem_Click);
             // 
             // audioActivateToolStripMenuItem
             // 

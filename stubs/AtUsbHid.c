@@ -7,6 +7,7 @@
  * 3C 4D, 32 blocks of 4 bytes, all 00 at start. Frames go both ways as
  * 01, length, 00, 10, bytes..., LRC low (XOR of all before it), LRC high (low XOR FF);
  * a reply carries the status at byte 4 (00: done) and the request's code at byte 5.
+ * The reader's LED and buzzer are off (00) at start.
  * The reader counts as unplugged while HID_READER_UNPLUGGED is set.
  */
 #include <stdlib.h>
@@ -20,6 +21,7 @@ static int frameLen;
 static unsigned char reply[256];            /* queued reply */
 static int replyLen, replyPos;
 static unsigned char tag[BLOCKS][4];
+static unsigned char led, buzzer;
 static const unsigned char uid[8] = { 0x4D, 0x3C, 0x2B, 0x1A, 0x00, 0x00, 0x07, 0xE0 };
 
 static void queueReply(unsigned char status, unsigned char code, const unsigned char *data, int len)
@@ -85,6 +87,20 @@ static void execute(unsigned char cmd, unsigned char code, const unsigned char *
         out[0] = 0x03;                      /* version 1.03 */
         out[1] = 0x01;
         queueReply(0, code, out, 2);
+    }
+    else if (cmd == 0x80 && code == 0xE1 && len == 0)
+    {
+        out[0] = led;
+        out[1] = buzzer;
+        queueReply(0, code, out, 2);
+    }
+    else if (cmd == 0x80 && (code == 0xE2 || code == 0xE3) && len == 0)
+    {
+        if (code == 0xE2)
+            led = 0x01;
+        else
+            buzzer = 0x01;
+        queueReply(0, code, NULL, 0);
     }
     else
     {

@@ -217,5 +217,15 @@ namespace USB_HID_1.Tests
             Assert.EndsWith("\r\nUID: E0 07 00 00 1A 2B 3C 4D ", Run("inventoryToolStripMenuItem", "UID"));
             Assert.Equal("ConnectDevice: Device found", Text("textBoxStatus"));
         }
+
+        [Fact]
+        public void AudioLedSettingsShowWhatWasActivated()
+        {
+            Assert.StartsWith("Audio/LED Settings\r\nSendData\r\n01 0A 00 10 00 E1 00 00 ", Run("audioLEDSettingsToolStripMenuItem", "01 0A"));
+            Assert.StartsWith("Led Activate\r\nSendData\r\n01 08 00 10 00 E2 ", Run("ledActivateToolStripMenuItem", "01 08"));
+            Assert.Contains(" E1 01 00 ", Run("audioLEDSettingsToolStripMenuItem", "01 0A"));
+            Assert.StartsWith("Audio Activate\r\nSendData\r\n01 08 00 10 00 E3 ", Run("audioActivateToolStripMenuItem", "01 08"));
+            Assert.Contains(" E1 01 01 ", Run("audioLEDSettingsToolStripMenuItem", "01 0A"));
+        }
     }
 }
