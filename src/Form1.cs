@@ -72,6 +72,7 @@ namespace USB_HID_1
         int guiTimerCount;
         int receiveIndex;
         IntPtr hWndParent = new IntPtr(0);
+        IntPtr deviceNotificationHandle; // from RegisterDeviceNotification, released in OnCancel
         private System.ComponentModel.IContainer components = null;
         private MenuStrip menuStrip1;
         private ToolStripMenuItem fileToolStripMenuItem;
@@ -216,6 +217,7 @@ namespace USB_HID_1
             // is sent.
             Buffer = "";
             DlgReadSingle.ShowDialog();
+            DlgReadSingle.Dispose();
             if (Buffer.Length == 0)
             {
                 return;
@@ -239,6 +241,7 @@ namespace USB_HID_1
             // Same rule as Read Block: an empty Buffer after the dialog sends nothing.
             Buffer = "";
             DlgRdMultiple.ShowDialog();
+            DlgRdMultiple.Dispose();
             if (Buffer.Length == 0)
             {
                 return;
@@ -254,6 +257,7 @@ namespace USB_HID_1
             // An empty Buffer after the dialog sends nothing.
             Buffer = "";
             DlgWriteSingle.ShowDialog();
+            DlgWriteSingle.Dispose();
             if (Buffer.Length == 0)
             {
                 return;
@@ -275,6 +279,7 @@ namespace USB_HID_1
             // An empty Buffer after the dialog sends nothing.
             Buffer = "";
             DlgWrtMultiple.ShowDialog();
+            DlgWrtMultiple.Dispose();
             if (Buffer.Length == 0)
             {
                 return;
@@ -756,6 +761,7 @@ namespace USB_HID_1
             // Uses the handle captured at WM_CREATE, which is the same window this form
             // registered.
             hidUnregisterDeviceNotification(hWndParent);
+            Win32.UnregisterDeviceNotification(deviceNotificationHandle);
         }
 
         /***********************************************************************
@@ -781,7 +787,8 @@ namespace USB_HID_1
             // Reading this.Handle creates the window if needed, which sends WM_CREATE through
             // WndProc and sets hWndParent. Flags 0 delivers notifications as WM_DEVICECHANGE to
             // this window.
-            IntPtr deviceNotificationHandle = Win32.RegisterDeviceNotification(this.Handle, devBroadcastDeviceInterfaceBuffer, 0);
+            deviceNotificationHandle = Win32.RegisterDeviceNotification(this.Handle, devBroadcastDeviceInterfaceBuffer, 0);
+            Marshal.FreeHGlobal(devBroadcastDeviceInterfaceBuffer);
             if (deviceNotificationHandle == (IntPtr)0)
                 textBoxStatus.Text = Win32.GetLastError().ToString();
         }

@@ -33,6 +33,11 @@ namespace USB_HID_1
                 Int32 Flags                 /* [in] 0: notify a window handle */
                 );
 
+        [DllImport("user32.dll", SetLastError = true)]
+        public static extern bool UnregisterDeviceNotification(
+                IntPtr Handle               /* [in] what RegisterDeviceNotification returned */
+                );
+
         // The error that the last user32 call above left behind.
         public static int GetLastError()
         {

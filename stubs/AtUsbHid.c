@@ -1,6 +1,6 @@
 /*
  * Stand-in for Atmel's AtUsbHid.dll, the RFID reader behind it (USB 03EB/2013) and the
- * one user32 call the program makes. None of them can be had away from Windows; Mono's
+ * two user32 calls the program makes. None of them can be had away from Windows; Mono's
  * dllmap in USB_HID_1.exe.config points both DllImport names here.
  *
  * The reader is simulated with one ISO 15693 tag on its antenna: UID E0 07 00 00 1A 2B
@@ -164,6 +164,11 @@ int readData(unsigned char *buf)
 void *RegisterDeviceNotification(void *hRecipient, void *notificationFilter, int flags)
 {
     return (void *)1;
+}
+
+int UnregisterDeviceNotification(void *handle)
+{
+    return handle != NULL;
 }
 
 int isMyDeviceNotification(unsigned int dwData)

@@ -15,6 +15,7 @@ namespace USB_HID_1.Tests
     public class Form1Tests : IDisposable
     {
         private readonly Form1 form = new Form1();
+        private Form answered; // the dialog that Answer last filled
 
         public Form1Tests()
         {
@@ -64,6 +65,7 @@ namespace USB_HID_1.Tests
                     return;
                 }
                 Application.Idle -= idle;
+                answered = dlg;
                 TextBox[] boxes = dlg.Controls.OfType<TextBox>().ToArray();
                 for (int i = 0; i < texts.Length; i++)
                 {
@@ -111,8 +113,10 @@ namespace USB_HID_1.Tests
         {
             Answer("DlgWrtBlk", "3", "A1B2C3D4");
             Assert.StartsWith("Write Block\r\nSendData\r\n01 08 00 10 00 21 ", Run("writeBlockToolStripMenuItem", "01 08"));
+            Assert.True(answered.IsDisposed);
             Answer("DlgRdSngBlk", "03");
             string shown = Run("readSingleBlockToolStripMenuItem", "Block:");
+            Assert.True(answered.IsDisposed);
             Assert.EndsWith("\r\nData: A1 B2 C3 D4 \r\nBlock: 03 ", shown);
         }
 
@@ -121,8 +125,10 @@ namespace USB_HID_1.Tests
         {
             Answer("DlgWrtMul", "10", "0102030405060708090A0B0C");
             Assert.Contains("01 08 00 10 00 24 ", Run("writeMultiBlockToolStripMenuItem", "01 08"));
+            Assert.True(answered.IsDisposed);
             Answer("DlgRdMul", "10", "3");
             string shown = Run("readMultiBlockToolStripMenuItem", "multi-block:");
+            Assert.True(answered.IsDisposed);
             Assert.EndsWith("\r\nread multi-block:\r\n01 02 03 04 05 \r\n06 07 08 09 0A \r\n0B 0C ", shown);
         }
 
