@@ -62,10 +62,6 @@ namespace USB_HID_1
         // Start of Class Globals
 
         static string strBuffer = null;
-        /// <summary>
-        /// lrc also uses this value as its 0xFF mask, so changing it changes the checksum as well
-        /// as the buffer sizes.
-        /// </summary>
         private const int RECBUFMAX = 255; //USB packet is 255 byte long
         private Boolean IsConnected; // is the USB device connected
         byte[] receiveBuffer = new byte[RECBUFMAX];
@@ -521,7 +517,7 @@ namespace USB_HID_1
 
             // The high byte is the low byte XORed with 0xFF, so it is the low byte's complement.
             // For 01 09 00 10 83 01 00 the XOR is 9A, so this returns 0x659A.
-            lrcl = (ushort)(lrch ^ RECBUFMAX);
+            lrcl = (ushort)(lrch ^ 0xFF);
             return ((ushort)((lrcl << 8) | lrch));
 
         }
