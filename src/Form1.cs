@@ -67,7 +67,7 @@ namespace USB_HID_1
         byte[] receiveBuffer = new byte[RECBUFMAX];
         int guiTimerCount;
         int receiveIndex;
-        IntPtr hWndParent = new IntPtr(0);
+        IntPtr hWndParent = IntPtr.Zero;
         IntPtr deviceNotificationHandle; // from RegisterDeviceNotification, released in OnCancel
         private System.ComponentModel.IContainer components = null;
         private MenuStrip menuStrip1;
@@ -420,7 +420,7 @@ namespace USB_HID_1
                 number = ptrIn[index++];
                 low = ConvertAsciiToHex(number);
                 high = (byte)(high << 4);
-                high &= (byte)0xF0;
+                high &= 0xF0;
                 high |= low;
                 ptrOut[i++] = high;
             }
@@ -456,7 +456,7 @@ namespace USB_HID_1
                 return (byte)(lucInput - 'A' + 10);
             // Characters outside 0-9, a-f and A-F become 0 instead of failing, so "G1" is sent as
             // 01.
-            return (byte)0;
+            return 0;
         }
 
 
@@ -785,7 +785,7 @@ namespace USB_HID_1
             // this window.
             deviceNotificationHandle = Win32.RegisterDeviceNotification(this.Handle, devBroadcastDeviceInterfaceBuffer, 0);
             Marshal.FreeHGlobal(devBroadcastDeviceInterfaceBuffer);
-            if (deviceNotificationHandle == (IntPtr)0)
+            if (deviceNotificationHandle == IntPtr.Zero)
                 textBoxStatus.Text = Win32.GetLastError().ToString();
         }
 
