@@ -784,9 +784,10 @@ namespace USB_HID_1
             // WndProc and sets hWndParent. Flags 0 delivers notifications as WM_DEVICECHANGE to
             // this window.
             deviceNotificationHandle = Win32.RegisterDeviceNotification(this.Handle, devBroadcastDeviceInterfaceBuffer, 0);
-            Marshal.FreeHGlobal(devBroadcastDeviceInterfaceBuffer);
             if (deviceNotificationHandle == IntPtr.Zero)
                 textBoxStatus.Text = Win32.GetLastError().ToString();
+            // Freed only after the error is read, because freeing can replace the saved error.
+            Marshal.FreeHGlobal(devBroadcastDeviceInterfaceBuffer);
         }
 
 
